@@ -14,10 +14,10 @@ namespace velrovan
         [STAThread]
         static void Main()
         {
-            // ?? Atualiza o Banco no app.config com base em ProgramData\solrator\solrator.ini
+            // Atualiza o Banco no app.config com base em ProgramData\solrator\solrator.ini
            AtualizarBancoNoConfig();
 
-            // ?? Inicializa normalmente o WinForms
+            // Inicializa normalmente o WinForms
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new Form1());
